@@ -1,0 +1,10 @@
+namespace Comm
+{
+    /// <summary>
+    /// The types of card reader whose ports Idport can map.
+    /// </summary>
+    public enum ShengTypes
+    {
+        JD100
+    }
+}
