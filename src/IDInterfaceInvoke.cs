@@ -86,7 +86,7 @@ namespace IdJinlun
                 // A birthday such as "19900101" becomes "1990-01-01 00:00:00". When the field is
                 // shorter than 8 characters, ConvertDate returns "", the parse throws, and the
                 // catch below reports that error.
-                DateTime Birthday = Convert.ToDateTime(ConvertDate(GetPeopleBirthday(data), 1) + " 00:00:00");
+                DateTime Birthday = DateTime.ParseExact(ConvertDate(GetPeopleBirthday(data), 1) + " 00:00:00", "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 tb.Add("Name", GetName(data).Trim());
                 tb.Add("Sex", sex);
                 tb.Add("CertNo", GetPeopleIDCode(data).Trim());

@@ -98,6 +98,10 @@ namespace IdJinlun.Tests
 
             LayCard(Male, null, 191);
             Assert.Equal("读取身份证的基本信息失败", Assert.Throws<Exception>(() => reader.ReadCardId("COM1", out ht)).Message);
+
+            // A birthday shorter than 8 characters is an error, not today's date.
+            LayCard(new[] { "张三", "男", "汉", "1990" }, null);
+            Assert.Throws<Exception>(() => reader.ReadCardId("COM1", out ht));
         }
 
         [Fact]
