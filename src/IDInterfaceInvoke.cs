@@ -51,25 +51,25 @@ namespace IdJinlun
                 }
 
                 byte[] imageData = null;
-                string jpgPath = string.Empty;
+                string photoPath = string.Empty;
                 // The photo is looked for first under IDReader//IdJinlun and then in the base
                 // directory. The first file found wins, and if neither exists the photo stays
                 // null.
                 if (File.Exists(System.AppDomain.CurrentDomain.BaseDirectory + "IDReader//IdJinlun//photo.bmp"))
                 {
-                    jpgPath = System.AppDomain.CurrentDomain.BaseDirectory + "IDReader//IdJinlun//photo.bmp";
+                    photoPath = System.AppDomain.CurrentDomain.BaseDirectory + "IDReader//IdJinlun//photo.bmp";
                 }
                 else if (File.Exists(System.AppDomain.CurrentDomain.BaseDirectory + "photo.bmp"))
                 {
-                    jpgPath = System.AppDomain.CurrentDomain.BaseDirectory + "photo.bmp";
+                    photoPath = System.AppDomain.CurrentDomain.BaseDirectory + "photo.bmp";
                 }
-               u_log.Info("路径为："+jpgPath);
-                if (!String.IsNullOrEmpty(jpgPath))
+               u_log.Info("路径为："+photoPath);
+                if (!String.IsNullOrEmpty(photoPath))
                 {
-                    imageData = File.ReadAllBytes(jpgPath);
+                    imageData = File.ReadAllBytes(photoPath);
                     // The file is deleted after it is read, so a later call finds no file instead
                     // of returning this holder's photo.
-                    File.Delete(jpgPath);
+                    File.Delete(photoPath);
                 }
 
                 short sex;
