@@ -18,7 +18,7 @@ namespace IdJinlun
             Comm.Idport idport = new Comm.Idport();
             // The port string is mapped to the reader's port number for the JD100 type before
             // initialising.
-            int port2 = idport.ModeByHardface(Comm.ShengTypes.JD100, port);
+            int portNumber = idport.ModeByHardface(Comm.ShengTypes.JD100, port);
             try
             {
                 Hashtable tb = new Hashtable();
@@ -30,7 +30,7 @@ namespace IdJinlun
                 int ret;
                 // Each reader call counts as successful only when it returns 1. Any other value
                 // closes the port and throws before the next step runs.
-                ret = Comm.IJinlun.InitComm(port2);
+                ret = Comm.IJinlun.InitComm(portNumber);
                 if (ret != 1)
                 {
                     Comm.IJinlun.CloseComm();
