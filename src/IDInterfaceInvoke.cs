@@ -77,11 +77,11 @@ namespace IdJinlun
                 // empty or unreadable sex field, gives 0.
                 if (GetSex(data).Trim() == "男")
                 {
-                    sex = (short)1;
+                    sex = 1;
                 }
                 else
                 {
-                    sex = (short)0;
+                    sex = 0;
                 }
                 // A birthday such as "19900101" becomes "1990-01-01 00:00:00". When the field is
                 // shorter than 8 characters, ConvertDate returns "", the parse throws, and the
