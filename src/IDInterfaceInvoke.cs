@@ -151,8 +151,7 @@ namespace IdJinlun
         /// <returns>姓名</returns>
         private static string GetName(byte[] mesge)
         {
-            byte[] name = null;
-            name = new byte[31];
+            byte[] name = new byte[31];
             for (int i = 0; i < 31; i++)
             {
                 name[i] = mesge[0 + i];
@@ -173,8 +172,7 @@ namespace IdJinlun
         /// <returns>性别</returns>
         private static string GetSex(byte[] mesge)
         {
-            byte[] Sex = null;
-            Sex = new byte[3];
+            byte[] Sex = new byte[3];
             int i = 0;
             // Bytes 31-33 hold the sex field, which is 3 bytes wide.
             for (int j = 31; j < 34; j++)
@@ -196,8 +194,7 @@ namespace IdJinlun
         /// <returns>民族</returns>
         private static string GetPeopleNation(byte[] mesge)
         {
-            byte[] Nation = null;
-            Nation = new byte[10];
+            byte[] Nation = new byte[10];
             int i = 0;
             // Bytes 34-43 hold the nation field, which is 10 bytes wide.
             for (int j = 34; j < 44; j++)
@@ -218,8 +215,7 @@ namespace IdJinlun
         /// <returns>生日</returns>
         private static string GetPeopleBirthday(byte[] mesge)
         {
-            byte[] Birthday = null;
-            Birthday = new byte[9];
+            byte[] Birthday = new byte[9];
             int i = 0;
             // Bytes 44-52 hold the birthday, which is 9 bytes wide. ConvertDate uses only its
             // first 8 characters.
@@ -242,8 +238,7 @@ namespace IdJinlun
         /// <returns>地址</returns>
         private static string GetPeopleAddress(byte[] mesge)
         {
-            byte[] Address = null;
-            Address = new byte[71];
+            byte[] Address = new byte[71];
             int i = 0;
             // Bytes 53-123 hold the address, which is 71 bytes wide.
             for (int j = 53; j < 124; j++)
@@ -264,8 +259,7 @@ namespace IdJinlun
         /// <returns>身份证号</returns>
         private static string GetPeopleIDCode(byte[] mesge)
         {
-            byte[] IDCode = null;
-            IDCode = new byte[19];
+            byte[] IDCode = new byte[19];
             int i = 0;
             // Bytes 124-142 hold the ID number, which is 19 bytes wide.
             for (int j = 124; j < 143; j++)
@@ -286,8 +280,7 @@ namespace IdJinlun
         /// <returns>证件机关</returns>
         private static string GetDepartment(byte[] mesge)
         {
-            byte[] Department = null;
-            Department = new byte[31];
+            byte[] Department = new byte[31];
             int i = 0;
             // Bytes 143-173 hold the issuing office, which is 31 bytes wide.
             for (int j = 143; j < 174; j++)
@@ -308,8 +301,7 @@ namespace IdJinlun
         /// <returns>证件起始日期</returns>
         private static string GetStartDate(byte[] mesge)
         {
-            byte[] StartDate = null;
-            StartDate = new byte[9];
+            byte[] StartDate = new byte[9];
             int i = 0;
             // Bytes 174-182 hold the start date, which is 9 bytes wide.
             for (int j = 174; j < 183; j++)
@@ -330,8 +322,7 @@ namespace IdJinlun
         /// <returns>证件截止日期</returns>
         private static string GetEndDate(byte[] mesge)
         {
-            byte[] EndDate = null;
-            EndDate = new byte[9];
+            byte[] EndDate = new byte[9];
             int i = 0;
             // Bytes 183-191 hold the end date, which ends exactly at the last byte of the buffer.
             for (int j = 183; j < 192; j++)
